@@ -440,7 +440,7 @@ namespace SeldaNex
 
         private Node<ObjectPropertiesCollection> addObjectProperties(ObjectProperties op)
         {
-            Node<ObjectPropertiesCollection> parentNode = typesTree.GetNode(op.ParentKey.GetHashCode());
+            Node<ObjectPropertiesCollection> parentNode = typesTree.GetNode(op.ParentFullName.GetHashCode());
             if (op is TypeProperties)
                 Debug.Assert(parentNode != null);
 
@@ -503,7 +503,7 @@ namespace SeldaNex
             AssemblyName an = ap.AssemblyName;
             retVal.identity = an.Name;
             retVal.version = an.Version.ToString();
-            retVal.strongName = (an.GetPublicKey() != null);
+            retVal.strongName = (an.GetPublicKey() != null && an.GetPublicKey().Length > 0);
 
             return retVal;
         }
@@ -1105,7 +1105,7 @@ namespace SeldaNex
                     if (name == null)
                         name = "";
 
-                    if (!categoryHash.TryGetValue(prop.Category, out category))
+                    if (!categoryHash.TryGetValue(name, out category))
                     {
                         category = new Category(name);
                         categoryHash.Add(name, category);
