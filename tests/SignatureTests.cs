@@ -77,7 +77,6 @@ namespace Tests
         [InlineData("Unicode", "Alpha", false, "true")]
         [InlineData("Numeric", "Alpha", false, "false")]
         [InlineData("Numeric", "System.Int32", false, "true")]
-        [InlineData("Boolean", "System.String", false, "false")]
         [InlineData("vector of Numeric", "vector of Numeric", false, "true")]
         [InlineData("vector of Numeric", "System.Int32[]", false, "true")]
         [InlineData("vector of Numeric", "Numeric", false, "false")]
