@@ -31,6 +31,7 @@ namespace Tests
 
             Assembly built = Assembly.Load(Convert.FromBase64String(Data(service.CompileCode("public class Built { }", false)).Value));
             Assert.NotNull(built.GetType("Built"));
+            Assert.Equal("SUCCESS", Code(service.CompileCode("public class Warned { void M() { int unused; } }", true)));
 
             reply = service.CompileCode("public class Broken { int x = ; }", true);
             Assert.Equal("COMPILE_ERROR", Code(reply));

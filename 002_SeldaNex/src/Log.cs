@@ -75,7 +75,7 @@ namespace SeldaNex
                 // The path is the user's home drive and home path joined, then the Desktop folder.
                 string filename = Environment.GetEnvironmentVariable("HOMEDRIVE") + Environment.GetEnvironmentVariable("HOMEPATH") +
                     "\\Desktop\\seldanex.log";
-                Stream stream = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.Write);
+                Stream stream = new FileStream(filename, FileMode.Create, FileAccess.Write);
                 streamWriter = new StreamWriter(stream);
             }
             catch (Exception e)

@@ -63,7 +63,9 @@ namespace SeldaNex
         /// </summary>
         private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            string name = args.Name.Substring(0, args.Name.IndexOf(','));
+            // A simple name such as "System" has no comma and is taken whole.
+            int comma = args.Name.IndexOf(',');
+            string name = comma == -1 ? args.Name : args.Name.Substring(0, comma);
 
             AssemblyProperty assemblyProperty;
             if(assemblies.TryGetValue(name, out assemblyProperty))
@@ -1086,8 +1088,17 @@ namespace SeldaNex
             if (type != null)
             {
                 // A live instance supplies current values to each BrowsableProperty.
-                // CreateInstance returns null if the name is not found in that assembly.
-                object instance = type.Assembly.CreateInstance(typeName); //VS587 SVN4947 In case you are creating a instance of a generic type you should pass an concrete(closed) type to the method
+                // CreateInstance returns null if the name is not found in that assembly. An
+                // abstract type, or one with no public parameterless constructor, has no instance
+                // either, and its properties are listed without values.
+                object instance = null;
+                try
+                {
+                    instance = type.Assembly.CreateInstance(typeName); //VS587 SVN4947 In case you are creating a instance of a generic type you should pass an concrete(closed) type to the method
+                }
+                catch (MemberAccessException)
+                {
+                }
 
                 PropertyDescriptorCollection descriptors = TypeDescriptor.GetProperties(type);
                 foreach (PropertyDescriptor prop in descriptors)
@@ -1621,9 +1632,10 @@ namespace SeldaNex
             CompilerResults results = provider.CompileAssemblyFromSource(cp, new string[] { code });
 
             // Return result.
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
-                // Errors also holds warnings, so a warning alone makes the result COMPILE_ERROR.
+                // Errors also holds warnings: only a real error makes the result COMPILE_ERROR,
+                // and any warnings are listed beside it.
                 result.code = ResultCode.COMPILE_ERROR;
                 result.compileErrors = new List<string>();
                 result.description = "Compilation failed";
