@@ -111,7 +111,7 @@ namespace SeldaNex
 
             string xml = XMLUtils.SerializeReply(retVal, typeof(AssemblyBasicProperties), "AssemblyName");
             Log.LeaveMethod(xml);
-            return xml.ToString() ;
+            return xml;
 
         }
 
@@ -946,9 +946,7 @@ namespace SeldaNex
             if (!(op is TypeProperties))
                 throw new DotNetException(new Result(ResultCode.INVALID_TYPE, op + " is not a type"));
 
-            Type type = ((TypeProperties)op).Type;
-
-            return type;
+            return ((TypeProperties)op).Type;
         }
 
         private List<Signature> GetMethodsSignatures(Type type, string name, BindingFlags bindingFlags)
@@ -1046,9 +1044,7 @@ namespace SeldaNex
             if (mi == null)
                 throw new DotNetException(new Result(ResultCode.MEMBER_NOT_FOUND, eventsInfo.Name + "is not a delegate."));
 
-            ParameterInfo[] pis = mi.GetParameters();
-
-            return pis;
+            return mi.GetParameters();
         }
 
 
@@ -1071,9 +1067,9 @@ namespace SeldaNex
         }
 
 
-        internal static int CompareByName(BrowsableProperty elementInfo1, BrowsableProperty elementInfo2)
+        internal static int CompareByName(BrowsableProperty property1, BrowsableProperty property2)
         {
-            return String.Compare(elementInfo1.displayName, elementInfo2.displayName, true);
+            return String.Compare(property1.displayName, property2.displayName, true);
         }
 
         const int GENERIC_PROPERTY_BASE_ID = 10000;
@@ -1193,9 +1189,9 @@ namespace SeldaNex
             List<Category> categories = new List<Category>();
             categories.AddRange(categoryHash.Values);
 
-            categories.Sort(delegate(Category elementInfo1, Category elementInfo2)
+            categories.Sort(delegate(Category category1, Category category2)
             {
-                return String.Compare(elementInfo1.name, elementInfo2.name, true);
+                return String.Compare(category1.name, category2.name, true);
             });
 
             for (int i = 0; i < categories.Count; i++)
@@ -1393,9 +1389,9 @@ namespace SeldaNex
                         if (inParams != null && inParams.list.Count == 1)    //have to check for implicit conversion, if needed
                         {               //member is a simple property
                             int matchRank;
-                            MagicType mt_inParams = new DotNetType(((PropertyInfo)memberInfo).PropertyType, false);
-                            MagicType mt_member = MagicTypeDesciptionToMagicType(inParams.list[0]);
-                            if (mt_inParams.isAssignableFrom(mt_member, false, out matchRank))
+                            MagicType mt_member = new DotNetType(((PropertyInfo)memberInfo).PropertyType, false);
+                            MagicType mt_inParams = MagicTypeDesciptionToMagicType(inParams.list[0]);
+                            if (mt_member.isAssignableFrom(mt_inParams, false, out matchRank))
                                 return memberInfo;
                         }
                         else
@@ -1435,8 +1431,6 @@ namespace SeldaNex
         /// </summary>
         private MemberInfo findBestMatch(List<MemberMatch> matchedMemebers, int argsNumber)
         {
-            MemberInfo retVal;
-
             for (int i = 0; i < argsNumber; i++)     //compare matchRanks, each arg separately
             {
                 // The sort includes members already marked invalid, so firstMatchRank can come
@@ -1476,9 +1470,7 @@ namespace SeldaNex
                 else
                     i++;
             }
-            retVal = matchedMemebers.Count == 1 ? matchedMemebers[0].member : null;
-
-            return retVal;
+            return matchedMemebers.Count == 1 ? matchedMemebers[0].member : null;
         }
 
         private static ParameterInfo[] getParameters(MemberInfo memberInfo)
@@ -1505,9 +1497,9 @@ namespace SeldaNex
         internal static bool IsParams(ParameterInfo param)
         {
             Object[] allAttributes = param.GetCustomAttributes(true);
-            foreach (Object onemember in allAttributes)
+            foreach (Object attribute in allAttributes)
             {
-                if (onemember is ParamArrayAttribute)
+                if (attribute is ParamArrayAttribute)
                     return true;
             }
 
@@ -1597,7 +1589,7 @@ namespace SeldaNex
 
             CSharpCodeProvider provider = null;
             if (isAdvancedProvider)
-                provider = getAdvancedProvider(provider);
+                provider = getAdvancedProvider();
             else
                 provider = new CSharpCodeProvider();
             
@@ -1660,12 +1652,11 @@ namespace SeldaNex
 
             return System.Convert.ToBase64String(bin);
         }
-        private static CSharpCodeProvider getAdvancedProvider(CSharpCodeProvider p)
+        private static CSharpCodeProvider getAdvancedProvider()
         {
             // Asks the provider for the 3.5 compiler, which a newer build accepts through its
             // options dictionary.
-            p = new CSharpCodeProvider(new Dictionary<string, string>() { { "CompilerVersion", "v3.5" } });
-            return p;
+            return new CSharpCodeProvider(new Dictionary<string, string>() { { "CompilerVersion", "v3.5" } });
         }
     }
 

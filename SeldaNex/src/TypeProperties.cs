@@ -52,13 +52,12 @@ namespace SeldaNex
 
         internal override ElementInfo ToElementInfo()
         {
-            return new ElementInfo((MemberInfo)this.Type);
+            return new ElementInfo(this.Type);
         }
 
         internal override ElementDetailedInfo ToElementDetailedInfo()
         {
-            ElementDetailedInfo ret = new ElementDetailedInfo((MemberInfo)this.Type);
-            return ret;
+            return new ElementDetailedInfo(this.Type);
         }
 
         internal override string getTypeDescr()
@@ -176,8 +175,7 @@ namespace SeldaNex
 
         public string getTypeDescription() {
             // An emptied collection reports "BAD" rather than throwing.
-            string typeDescription = list.Count>0 ? list[0].getTypeDescr() : "BAD";
-            return typeDescription;
+            return list.Count>0 ? list[0].getTypeDescr() : "BAD";
         }
     }
 }
